@@ -90,13 +90,10 @@ namespace AppServerClient
                     return DBNull.Value;
                 return Result;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException TimeoutEx)
             {
                 InicializaServer();
-                Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
-                if (Result == null)
-                    return DBNull.Value;
-                return Result;
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -487,14 +484,10 @@ namespace AppServerClient
                 pDataOUT = lstSalidaCOMI;
                 return LiResultado;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException TimeoutEx)
             {
                 InicializaServer();
-                object[] lstPar = (object[])pDataIN;
-                object[] lstSalidaCOMI;
-                int LiResultado = com.EjecutarSQL(lstPar, out lstSalidaCOMI, out pStError);
-                pDataOUT = lstSalidaCOMI;
-                return LiResultado;
+                throw new System.Runtime.InteropServices.COMException(TimeoutEx.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -7,6 +7,8 @@ using System.Runtime.Remoting.Proxies;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace AppServerClient.Tests
@@ -43,6 +45,17 @@ namespace AppServerClient.Tests
             proxy.Set_Appserver(pStServidor, "KNmSapcnWCF");
             Assert.Equal(0, proxy.ProgramLogin(new object[] { "ADMIN", "KACTUS" }, out lstSalida, out pStError));
             return proxy;
+        }
+
+        // The stand-in holds its providers for 3 s while the proxy waits 1 s: the client times out and the server still does the work
+        private static Task Retrasa(object proxy)
+        {
+            ((IContextChannel)typeof(AppServerProxy).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy)).OperationTimeout = TimeSpan.FromSeconds(1);
+            object lstProveedores = typeof(KNmSapcnWCF.Servicio).GetField("lstProveedores", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            ManualResetEvent bloqueado = new ManualResetEvent(false);
+            Task tarea = Task.Run(() => { lock (lstProveedores) { bloqueado.Set(); Thread.Sleep(3000); } });
+            bloqueado.WaitOne();
+            return tarea;
         }
 
         [Fact]
@@ -107,6 +120,12 @@ namespace AppServerClient.Tests
             object[] lstRegistros = (object[])proxy.AS_GetRecords("EMPLEADOS", -1, out LiDespues, 0, "", ref Params, ref OwnerData);
             Assert.Equal(LiAntes + 1, LiDespues);
             Assert.Equal(new object[] { 90, "EVA RUIZ" }, (object[])lstRegistros[LiDespues - 1]);
+            // a delta that timed out is not sent again
+            Task tarea = Retrasa(proxy);
+            Assert.Throws<COMException>(() => proxy.AS_ApplyUpdates("EMPLEADOS", new object[] { new object[] { 91, "OLGA DIAZ" } }, 0, out LiErrores, ref OwnerData));
+            tarea.Wait();
+            proxy.AS_GetRecords("EMPLEADOS", -1, out LiAntes, 0, "", ref Params, ref OwnerData);
+            Assert.Equal(LiDespues + 1, LiAntes);
         }
 
         [Fact]
@@ -141,6 +160,9 @@ namespace AppServerClient.Tests
             Assert.Equal(new object[] { "GER", "GERENTE" }, (object[])((object[])lstSalida)[0]);
             Assert.Equal(1, proxy.EjecutarSQL(new object[] { "" }, out lstSalida, out pStError));
             Assert.Equal("El texto SQL esta vacio", pStError);
+            Task tarea = Retrasa(proxy);
+            Assert.Throws<COMException>(() => proxy.EjecutarSQL(new object[] { "select * from cargos" }, out lstSalida, out pStError));
+            tarea.Wait();
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace KNmSapcnWCF
         public static ServiceHost Abrir(string pStUri)
         {
             ServiceHost host = new ServiceHost(typeof(Servicio));
-            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IAppServerContract), new NetTcpBinding(SecurityMode.None), pStUri);
+            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IAppServerContract), new NetTcpBinding(SecurityMode.Transport), pStUri);
             KactusDiscovery.TiposConocidos.Aplicar(endpoint);
             host.Open();
             return host;
